@@ -4,7 +4,9 @@
  * entries reuse steel's covers and trims. ForWorld checks availability piece by piece through
  * IsAvailable and returns the extended definition or the plain canonical one.
  */
+using System;
 using System.Collections.Frozen;
+using System.Collections.Generic;
 using System.Linq;
 using Vintagestory.API.Common;
 
