@@ -2,7 +2,6 @@
  * Tests of the catalogue rules that the speed command rests on: resolving item codes, with
  * meteoric steel only where the world offers it, and checking attribute states.
  */
-using RalvaTix;
 using RalvaTix.ArmorCommands;
 using Vintagestory.API.Common;
 using Vintagestory.API.MathTools;
