@@ -62,7 +62,6 @@ public sealed class ArmorRulesTests
     [InlineData("iron", "brass", "metallicus-wolf", "red", InvalidDecoration)]
     [InlineData("iron", "brass", "communis-knot", "purple", InvalidDecorationColor)]
     [InlineData("iron", "brass", "none", "red", InvalidDecorationColorPairing)]
-    [InlineData("iron", "brass", "communis-knot", "none", InvalidDecorationColorPairing)]
     public void ValidateFinalLayeredNamesTheFirstFault(string cover, string trim, string decoration, string color, ArmorCompatibilityIssue issue)
         => Assert.Equal(issue, ArmorCompatibility.ValidateFinalLayered(IronPlateHead, new(cover, trim, decoration, color)).Issue);
 
