@@ -20,7 +20,7 @@ internal static class OptionalArmorSupport
     /// Extended copies are built once, keyed by identifier; a definition missing from this map
     /// never gains meteoric steel.
     /// </summary>
-    private static readonly IReadOnlyDictionary<string, ArmorDefinition> VikingSchemas =
+    private static readonly IReadOnlyDictionary<string, ArmorDefinition> ExtendedVikingDefinitions =
         new[] { ArmorDefinitions.VikingPlate, ArmorDefinitions.VikingChain }.ToFrozenDictionary(
             d => d.Identifier,
             d => Extend(d),
@@ -49,7 +49,7 @@ internal static class OptionalArmorSupport
     {
         // Any missing API, non-Viking definition or disabled mod makes the piece unavailable.
         if (api is null ||
-            !VikingSchemas.ContainsKey(definition.Identifier) ||
+            !ExtendedVikingDefinitions.ContainsKey(definition.Identifier) ||
             !api.ModLoader.IsModEnabled(MeteoricSteel) ||
             !api.ModLoader.IsModEnabled(definition.Domain))
         {
@@ -68,7 +68,7 @@ internal static class OptionalArmorSupport
         // Starts from the canonical entry, so an already extended definition passed in is not
         // extended twice.
         var canonical = ArmorDefinitions.All[definition.Identifier];
-        if (!VikingSchemas.TryGetValue(canonical.Identifier, out var extended))
+        if (!ExtendedVikingDefinitions.TryGetValue(canonical.Identifier, out var extended))
         {
             return canonical;
         }
