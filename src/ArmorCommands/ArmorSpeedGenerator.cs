@@ -121,7 +121,7 @@ internal sealed class ArmorSpeedGenerator(ICoreAPI api, Random random)
         // Without a decoration, or with "none", any catalogue colour except "none" may be shared.
         // Otherwise only the colours valid for that decoration and allowed by the head's rules are
         // used.
-        string[] colors = Shuffled((decoration is null or "none" ? headDefinition.Colors.Where(c => c != "none") : head.Rules.Values("colorhead", ArmorCompatibility.GetValidDecorationColors(head.Armor, decoration))));
+        string[] colors = Shuffled(decoration is null or "none" ? headDefinition.Colors.Where(c => c != "none") : head.Rules.Values("colorhead", ArmorCompatibility.GetValidDecorationColors(head.Armor, decoration)));
         (string cover, string trim)[] materials = [.. head.Rules.Values("coverhead", headDefinition.CoversByBaseMetal[metal]).SelectMany(cover => head.Rules.Values("striphead", headDefinition.TrimsByBaseMetal[metal]), (cover, trim) => (cover, trim))];
         random.Shuffle(materials);
         foreach (string sharedColor in colors)
@@ -138,7 +138,7 @@ internal sealed class ArmorSpeedGenerator(ICoreAPI api, Random random)
                     ok = local[i] is not null;
                 }
                 // Entries left by skipped empty pools are null in the returned array.
-                if (ok) return [.. local.Cast<ItemStack>()];
+                if (ok) return local;
             }
         return null;
     }
