@@ -90,7 +90,7 @@ namespace RalvaTix.ArmorCommands
 
                 var names = string.Join(", ", equipment.Where(s => s is not null).Select(s => s.Collectible.Code.Path));
                 // For example, equipment of helmet, null, leggings reports only Pieces[1].
-                var unmatched = Enumerable.Range(0, 3).Where(i => equipment[i] is null).Select(i => ArmorSpeedGenerator.Pieces[i]).ToArray();
+                var unmatched = Enumerable.Range(0, ArmorSpeedGenerator.Pieces.Length).Where(i => equipment[i] is null).Select(i => ArmorSpeedGenerator.Pieces[i]).ToArray();
                 return TextCommandResult.Success("Equipped " + names + "." + (unmatched.Length == 0 ? "" : " Strict mode: no matching " + string.Join("/", unmatched) + "; those slots were cleared."));
             } catch (Exception ex) {
                 _api.Logger.Warning("[RalvaTix] /fac speed: {0}", ex);

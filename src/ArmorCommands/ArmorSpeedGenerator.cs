@@ -114,7 +114,7 @@ internal sealed class ArmorSpeedGenerator(ICoreAPI api, Random random)
                     }).FirstOrDefault(s => s is not null)!)];
                     // FirstOrDefault yields null when no candidate in a pool accepts the triple,
                     // so the triple only counts when every non-empty pool produced a stack.
-                    if (Enumerable.Range(0, 3).All(i => pools[i].Count == 0 || set[i] is not null)) return set;
+                    if (Enumerable.Range(0, Pieces.Length).All(i => pools[i].Count == 0 || set[i] is not null)) return set;
                 }
             return null;
         }
@@ -127,9 +127,9 @@ internal sealed class ArmorSpeedGenerator(ICoreAPI api, Random random)
         foreach (string sharedColor in colors)
             foreach (var material in materials)
             {
-                ItemStack?[] local = new ItemStack?[3];
+                ItemStack?[] local = new ItemStack?[Pieces.Length];
                 bool ok = true;
-                for (int i = 0; i < 3 && ok; i++)
+                for (int i = 0; i < Pieces.Length && ok; i++)
                 {
                     if (pools[i].Count == 0) continue;
                     // Only the head is given the explicit decoration. Body and legs pick their own
