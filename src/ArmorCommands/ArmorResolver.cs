@@ -24,7 +24,7 @@ internal static class ArmorResolver
         armor = null;
         var issue = ArmorCompatibilityIssue.UnsupportedArmor;
         var matches = new List<ResolvedArmor>();
-        foreach (var definition in ArmorDefinitions.All.Values.Where(d => d.Domain == code.Domain).Select(d => api is null ? d : OptionalArmorSupport.ForWorld(api, d)))
+        foreach (var definition in ArmorDefinitions.All.Values.Where(d => d.Domain == code.Domain).Select(d => OptionalArmorSupport.ForWorld(api, d)))
             foreach (var piece in definition.Pieces.Values)
                 foreach (string metal in definition.BaseMetals)
                 {
