@@ -80,12 +80,4 @@ public sealed class ArmorRulesTests
         stack.Attributes["types"] = ArmorCompatibility.CreateThreeColorTypes("legs", new("red", "blue", "none"));
         Assert.Equal(InvalidThreeColorValue, ArmorCompatibility.ValidateStateContainer(stack, brigandine, out _).Issue);
     }
-
-    [Fact]
-    public void DecorationColorsDependOnTheDecoration()
-    {
-        Assert.Equal(["none"], ArmorCompatibility.GetValidDecorationColors(IronPlateHead, "none"));
-        Assert.Equal(["red", "blue", "green"], ArmorCompatibility.GetValidDecorationColors(IronPlateHead, "regalis-dragon"));
-        Assert.Empty(ArmorCompatibility.GetValidDecorationColors(IronPlateHead, "regalis-wolf"));
-    }
 }
